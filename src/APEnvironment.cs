@@ -39,7 +39,7 @@ namespace PELTELOR.ElreVia.SoftMotion
         public static Guid CleanAllCommandTypeGuid => s_bag.Value.CleanAllCommandProvider.TypeGuid;
         public static ILibraryLoader12 LibraryLoader => s_bag.Value.LibraryLoaderProvider.Value;
         public static IDeviceManager DeviceMgr => s_bag.Value.DeviceMgrProvider.Value;
-        public static ISoftMotionProfileMgr SoftMotionProfileMgr => s_bag.Value.SoftMotionProfileMgrProvider.Value;
+        public static ISoftMotionProfileMgr2 SoftMotionProfileMgr => s_bag.Value.SoftMotionProfileMgrProvider.Value;
         public static IEnumerable<ISoftMotionDisableHook> SoftMotionDisableHooks => s_bag.Value.SoftMotionDisableHooksProvider.Value;
         public static IMessageServiceWithKeys MessageService => s_bag.Value.MessageServiceProvider.Value;
         /// <summary>

@@ -55,7 +55,7 @@ namespace PELTELOR.ElreVia.SoftMotion
         public ISharedSingleInstanceProvider<DeviceObject.IDeviceManager> DeviceMgrProvider { get; private set; }
 
         [InjectSingleInstance(Shared = true)]
-        public ISharedSingleInstanceProvider<ISoftMotionProfileMgr> SoftMotionProfileMgrProvider { get; private set; }
+        public ISharedSingleInstanceProvider<ISoftMotionProfileMgr2> SoftMotionProfileMgrProvider { get; private set; }
 
         [InjectSingleInstance(Shared = true)]
         public ISharedSingleInstanceProvider<Core.TargetSettings.ITargetSettingsManager> TargetSettingsMgrProvider { get; private set; }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using PELTELOR.ElreVia.Core.Components;
 using PELTELOR.ElreVia.Core.Objects;
 using PELTELOR.ElreVia.DeviceEditorSoftMotion;
@@ -21,5 +22,18 @@ namespace PELTELOR.ElreVia.SoftMotion
         void SetNewestVersion();
         System.Version IncompatibleVersion { get; set; }
     } //ISoftMotionProfileMgr
+    #endregion
+
+    #region interface ISoftMotionProfileMgr2
+    /// <summary>
+    /// Adds the version of the primary project, the versions the profiles offer (newest first) and
+    /// an event raised when the version changes.
+    /// </summary>
+    public interface ISoftMotionProfileMgr2 : ISoftMotionProfileMgr
+    {
+        System.Version CurrentVersion { get; set; }
+        IEnumerable<System.Version> AvailableVersions { get; }
+        event EventHandler<SoftMotionVersionChangeEventArgs> VersionChanged;
+    } //ISoftMotionProfileMgr2
     #endregion
 }

@@ -521,6 +521,22 @@ namespace PELTELOR.ElreVia.SoftMotion
                 APEnvironment.SoftMotionProfileMgr.CurrentVersion = Fun.First<Version>(versions);
         }
 
+        #region ISoftMotionProfileMgr Members
+
+        /// <summary>
+        /// The first available version, which is the highest because Profiles is sorted
+        /// descending; null without profiles.
+        /// </summary>
+        public Version GetNewestVersion ()
+        {
+            var versions = AvailableVersions;
+            return Fun.IsEmpty<Version>(versions) ? null : Fun.First<Version>(versions);
+        }
+
+        public Version IncompatibleVersion { get; set; }
+
+        #endregion
+
         #region ISoftMotionProfileMgr2 Members
 
         public Version CurrentVersion

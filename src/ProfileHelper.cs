@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using PELTELOR.ElreVia.DeviceObject;
-using PELTELOR.ElreVia.Core.Device;
 using System.Xml.Serialization;
 using PELTELOR.ElreVia.LibraryLoader;
 using System.IO;
@@ -12,15 +11,10 @@ using PELTELOR.ElreVia.Core.TargetSettings;
 using PELTELOR.ElreVia.Core.Commands;
 using PELTELOR.ElreVia.Core.LanguageModel;
 using PELTELOR.ElreVia.Core.Components;
-using PELTELOR.ElreVia.VersionInformation;
-using PELTELOR.ElreVia.Core.Progress;
 using System.Windows.Forms;
 using PELTELOR.ElreVia.Core;
-using PELTELOR.ElreVia.Core.Project;
 using PELTELOR.ElreVia.Core.Options;
 using System.Security.Cryptography;
-using PELTELOR.ElreVia.Core.Version;
-using PELTELOR.ElreVia.Core.Config;
 using PELTELOR.ElreVia.WorkspaceObject;
 
 namespace PELTELOR.ElreVia.SoftMotion

@@ -7,7 +7,6 @@ using PELTELOR.ElreVia.Core.Objects;
 using PELTELOR.ElreVia.Core;
 using PELTELOR.ElreVia.DeviceObject;
 using PELTELOR.ElreVia.Utilities;
-using PELTELOR.ElreVia.Core.Device;
 
 namespace PELTELOR.ElreVia.SoftMotion
 {
