@@ -8,9 +8,11 @@ using System.Reflection;
 using System.Text.RegularExpressions;
 using PELTELOR.ElreVia.Core.Commands;
 using PELTELOR.ElreVia.Core.Components;
-using PELTELOR.ElreVia.Core.Objects;
+using PELTELOR.ElreVia.Core.Options;
 using PELTELOR.ElreVia.DeviceObject;
 using PELTELOR.ElreVia.IniFiles;
+using PELTELOR.ElreVia.LibraryLoader;
+using PELTELOR.ElreVia.VersionCompatibilityManager;
 using CM = PELTELOR.ElreVia.Core.ComponentModel.ComponentModel;
 
 namespace PELTELOR.ElreVia.StandIn
@@ -101,6 +103,34 @@ namespace PELTELOR.ElreVia.StandIn
                     var versions = (IEnumerable<Version>)CallPlugin("ISoftMotionProfileMgr2", "AvailableVersions");
                     Out.WriteLine("available: " + string.Join(" ", versions));
                     Out.WriteLine("current: " + (CallPlugin("ISoftMotionProfileMgr2", "CurrentVersion") ?? "<none>"));
+                    foreach (IVersionSelectionControlProvider provider in Components.GetAll<IVersionSelectionControlProvider>())
+                        using (var control = provider.GetControl())
+                            Out.WriteLine($"{provider.ProviderName}: new version available: {((IVersionSelectionControl)control).NewVersionAvailable(false)}");
+                    break;
+                case "options":
+                    using (var dialog = new OptionsDialog(Components.GetAll<IOptionEditor>()))
+                        Out.WriteLine("options: " + dialog.ShowDialog());
+                    break;
+                case "environment":
+                    using (var dialog = new ProjectEnvironmentDialog(Components.GetAll<IVersionSelectionControlProvider>()))
+                        Out.WriteLine("environment: " + dialog.ShowDialog());
+                    break;
+                case "resolve":
+                    Guid resolver = Components.Get<LibraryLoader>().DefaultPlaceholderResolverTypeGuid;
+                    foreach (ISecondLevelPlaceholderResolution2 resolution in Components.GetAll<ISecondLevelPlaceholderResolution2>())
+                    {
+                        string stLibrary = resolution.ResolvePlaceholder(null, resolver, args[0], null, out string stNamespace, out string stInfo);
+                        Out.WriteLine(stLibrary == null ? args[0] + ": not resolved" : $"{args[0]}: {stLibrary} ({stInfo})");
+                    }
+                    break;
+                case "archive" when args.Count == 2 && args[0] == "save":
+                    new ProjectArchiver(this).Save(Primary, args[1]);
+                    break;
+                case "archive" when args.Count == 2 && args[0] == "extract":
+                    new ProjectArchiver(this).Extract(args[1]);
+                    break;
+                case "messages":
+                    Components.Get<MessageStorage>().Print(Out);
                     break;
                 case "new":
                     commands.ExecuteCommand(CMD_NEW_PROJECT, args.ToArray());
