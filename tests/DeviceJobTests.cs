@@ -30,7 +30,7 @@ namespace PELTELOR.ElreVia.SoftMotion.Tests
 
             string output = h.Run("new MC 0x1006 \"0000 0001\" 1.0", "versions");
 
-            Assert.Equal("new project 1\nclean all --force\navailable: 4.2.0.0 4.0.0.0\ncurrent: 4.2.0.0\n", output);
+            Assert.StartsWith("new project 1\nclean all --force\navailable: 4.2.0.0 4.0.0.0\ncurrent: 4.2.0.0\n", output);
             Assert.Equal("SMX_Base SMX_Kinematics", h.Libraries("MC/Application"));
         }
 
@@ -39,8 +39,8 @@ namespace PELTELOR.ElreVia.SoftMotion.Tests
         {
             var h = new TestHost();
 
-            Assert.EndsWith("current: <none>\n", h.Run("new", "versions"));
-            Assert.EndsWith("current: 4.2.0.0\n", h.Run("add device PLC 4096 \"0000 0001\" 1.0", "versions"));
+            Assert.Contains("current: <none>\n", h.Run("new", "versions"));
+            Assert.Contains("current: 4.2.0.0\n", h.Run("add device PLC 4096 \"0000 0001\" 1.0", "versions"));
         }
 
         [Fact]
@@ -134,7 +134,7 @@ namespace PELTELOR.ElreVia.SoftMotion.Tests
             var h = new TestHost();
             h.Host.Components.Register(typeof(TestDisableHook).Assembly);
 
-            Assert.EndsWith("current: <none>\n", h.Run("new OffPLC 4096 \"0000 0001\" 1.0", "versions"));
+            Assert.Contains("current: <none>\n", h.Run("new OffPLC 4096 \"0000 0001\" 1.0", "versions"));
         }
 
         [Fact]

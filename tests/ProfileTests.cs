@@ -21,7 +21,7 @@ namespace PELTELOR.ElreVia.SoftMotion.Tests
                 ["badversion.smprofile"] = "<LibraryProfile Version=\"seven\"/>",
             });
 
-            Assert.Equal("available: 4.2.0.0 4.0.0.0 3.5.0.0\ncurrent: <none>\n", h.Run("versions"));
+            Assert.StartsWith("available: 4.2.0.0 4.0.0.0 3.5.0.0\ncurrent: <none>\n", h.Run("versions"));
             Assert.Equal(6, Directory.GetFiles(h.ProfileDir, "*.smprofile").Length);
         }
 

@@ -46,6 +46,9 @@ namespace PELTELOR.ElreVia.SoftMotion.Tests
         public Host Host { get; }
         public ISoftMotionProfileMgr2 ProfileMgr => Host.Components.Get<ISoftMotionProfileMgr2>();
 
+        /// <summary>All the host printed.</summary>
+        public string Output => m_out.ToString().Replace("\r\n", "\n");
+
         /// <summary>Runs the command lines and returns what they printed.</summary>
         public string Run(params string[] lines)
         {
