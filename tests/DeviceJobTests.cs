@@ -47,9 +47,12 @@ namespace PELTELOR.ElreVia.SoftMotion.Tests
         public void EnableAddsImplicitConnectorAxisPoolAndLibrariesByBatchAndByClick()
         {
             var h = new TestHost();
-            h.Run("new A 4096 \"0000 0001\" 1.0 child=1400", "add application App2 under A", "add device B 4096 \"0000 0002\" 1.0");
+            h.Run("new A 4096 \"0000 0001\" 1.0 child=1400", "add application App2 under A", "add device B 4096 \"0000 0002\" 1.0",
+                "add device Io 7002 \"0000 0009\" 1.0 under A");
 
             Assert.Equal("Enable Soft Motion\n", h.Run("select A/Application", "menu"));
+            Assert.Equal("", h.Run("context"));
+            Assert.Equal("Enable Soft Motion\n", h.Run("select A/Io", "menu"));
             Assert.Equal("", h.Run("context"));
             Assert.Equal("Enable Soft Motion\n", h.Run("select A", "context"));
             h.Run("softmotion enable A", "select B", "click Enable Soft Motion");
