@@ -61,12 +61,15 @@ namespace PELTELOR.ElreVia.StandIn
                 instance.OnAllSystemInstancesAvailable();
         }
 
-        /// <summary>The integers of a comma separated entry of Settings/Host.ini; none without it.</summary>
-        public int[] ConfigIntegers(string stSection, string stKey)
+        /// <summary>The items of a comma separated entry of Settings/Host.ini; none without it.</summary>
+        public string[] ConfigItems(string stSection, string stKey)
         {
             string stValue = m_config.ReadSection(stSection)?.GetSectionEntry(stKey)?.GetValue() ?? "";
-            return stValue.Split(new[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(ParseInt).ToArray();
+            return stValue.Split(',').Select(st => st.Trim()).Where(st => st.Length > 0).ToArray();
         }
+
+        /// <summary>The integers of a comma separated entry of Settings/Host.ini; none without it.</summary>
+        public int[] ConfigIntegers(string stSection, string stKey) => ConfigItems(stSection, stKey).Select(ParseInt).ToArray();
 
         public void Run()
         {

@@ -22,6 +22,9 @@ namespace PELTELOR.ElreVia.SoftMotion.Tests
     public class DeviceJobTests
     {
         const string AXIS_POOL = "device SoftMotion General Axis Pool 1249 \"0000 0001\" 4.9.0.0";
+        const string AXES = "    device AxA 1320 \"0000 0020\" 1.0\n    device AxB 1320 \"0000 0021\" 1.0\n";
+
+        static string[] AddAxes(string stPath) => new[] { $"add device AxA 1320 \"0000 0020\" 1.0 under \"{stPath}\"", $"add device AxB 1320 \"0000 0021\" 1.0 under \"{stPath}\"" };
 
         [Fact]
         public void NewProjectSetsTheNewestVersionAndLoadsTopLevelLibrariesIntoMotionApplications()
@@ -168,43 +171,48 @@ namespace PELTELOR.ElreVia.SoftMotion.Tests
         }
 
         [Fact]
-        public void EnabledPLCIsEnabledAgainWithItsLibrariesAfterAnUpdate()
+        public void EnabledPLCIsEnabledAgainWithItsAxesAndLibrariesAfterAnUpdate()
         {
             var h = new TestHost();
             h.Run("new PLC 4096 \"0000 0001\" 1.0", "softmotion enable PLC");
+            h.Run(AddAxes("PLC/SoftMotion General Axis Pool"));
 
             h.Run("update PLC 4097 \"0000 0001\" 1.1");
 
-            Assert.Contains("device PLC 4097 \"0000 0001\" 1.1 softmotion: enabled\n  - connector 0 1278 Common.SoftMotion.GeneralImplicit parent\n", h.Run("tree"));
+            string tree = h.Run("tree");
+            Assert.Contains("device PLC 4097 \"0000 0001\" 1.1 softmotion: enabled\n  - connector 0 1278 Common.SoftMotion.GeneralImplicit parent\n", tree);
+            Assert.Contains(AXIS_POOL + "\n    - connector 0 1279 Common.SoftMotion.General parent\n" + AXES, tree);
             Assert.Equal("SMX_Base SMX_Kinematics", h.Libraries("PLC/Application"));
-            Assert.NotNull(h.Find("PLC/SoftMotion General Axis Pool"));
         }
 
         [Fact]
-        public void PLCUpdatedToAMotionTypeGetsTheExplicitAxisPoolConnectorAndTheLibraries()
+        public void PLCsUpdatedToAMotionTypeGetTheExplicitAxisPoolConnectorWithTheirAxesAndTheLibraries()
         {
             var h = new TestHost();
-            h.Run("new PLC 4096 \"0000 0001\" 1.0");
+            h.Run("new PLC 4096 \"0000 0001\" 1.0", "add device E 4096 \"0000 0002\" 1.0", "softmotion enable E");
+            h.Run(AddAxes("E/SoftMotion General Axis Pool"));
 
-            h.Run("update PLC 0x1006 \"0000 0001\" 1.1");
+            h.Run("update PLC 0x1006 \"0000 0001\" 1.1", "update E 0x1006 \"0000 0002\" 1.1");
 
-            Assert.Contains("device PLC 4102 \"0000 0001\" 1.1 softmotion: enabled\n  - connector 0 1279 Common.SoftMotion.General parent\n", h.Run("tree"));
+            string tree = h.Run("tree");
+            Assert.Contains("device PLC 4102 \"0000 0001\" 1.1 softmotion: enabled\n  - connector 0 1279 Common.SoftMotion.General parent\n", tree);
             Assert.IsType<ExplicitConnector>(h.Find("PLC/SoftMotion General Axis Pool").Object);
             Assert.Equal("SMX_Base SMX_Kinematics", h.Libraries("PLC/Application"));
+            Assert.Contains("device E 4102 \"0000 0002\" 1.1 softmotion: enabled\n  - connector 0 1279 Common.SoftMotion.General parent\n  connector SoftMotion General Axis Pool\n" + AXES, tree);
         }
 
         [Fact]
         public void MotionPLCUpdatedToAPlainTypeIsEnabledWithItsAxesBelowTheNewAxisPool()
         {
             var h = new TestHost();
-            h.Run("new MC 0x1006 \"0000 0001\" 1.0", "update MC 0x1006 \"0000 0001\" 1.1",
-                "add device Axis1 7000 \"0000 0009\" 1.0 under \"MC/SoftMotion General Axis Pool\"", "add device Axis2 7000 \"0000 0009\" 1.0 under \"MC/SoftMotion General Axis Pool\"");
+            h.Run("new MC 0x1006 \"0000 0001\" 1.0", "update MC 0x1006 \"0000 0001\" 1.1");
+            h.Run(AddAxes("MC/SoftMotion General Axis Pool"));
 
             h.Run("update MC 4096 \"0000 0001\" 1.2");
 
             string tree = h.Run("tree");
             Assert.Contains("device MC 4096 \"0000 0001\" 1.2 softmotion: enabled\n  - connector 0 1278 Common.SoftMotion.GeneralImplicit parent\n", tree);
-            Assert.Contains(AXIS_POOL + "\n    device Axis1 7000 \"0000 0009\" 1.0\n    device Axis2 7000 \"0000 0009\" 1.0\n", tree);
+            Assert.Contains(AXIS_POOL + "\n    - connector 0 1279 Common.SoftMotion.General parent\n" + AXES, tree);
             Assert.Equal("SMX_Base SMX_Kinematics", h.Libraries("MC/Application"));
         }
 

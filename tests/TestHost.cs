@@ -34,7 +34,7 @@ namespace PELTELOR.ElreVia.SoftMotion.Tests
             Directory.CreateDirectory(Path.Combine(Root, "Settings"));
             Directory.CreateDirectory(Path.Combine(Root, "temp"));
             File.WriteAllText(Path.Combine(Root, "Settings", "RepositoryLocations.ini"), "[Default]\nSoftMotion Profiles=Profiles\n");
-            File.WriteAllText(Path.Combine(Root, "Settings", "Host.ini"), "[SoftMotion Editor]\nDriveModuleTypes=1320\nEncoderModuleTypes=1330\n");
+            File.WriteAllText(Path.Combine(Root, "Settings", "Host.ini"), "[SoftMotion Editor]\nDriveModuleTypes=1320\nEncoderModuleTypes=1330\n[Device 1249 \"0000 0001\"]\nParentConnectors=1279 Common.SoftMotion.General\n");
             foreach (var profile in tempProfiles ?? SampleProfiles)
                 File.WriteAllText(Path.Combine(Root, "temp", profile.Key), profile.Value);
             Host = new Host(new StringReader(stInput), m_out);

@@ -50,11 +50,23 @@ namespace PELTELOR.ElreVia.StandIn
         public IMetaObject GetMetaObject() => Node;
     }
 
+    /// <summary>
+    /// A parent connector of a device's description. It is no object of its own: the devices below
+    /// its device in the tree are connected to it.
+    /// </summary>
+    public class DescribedConnector : Connector, IIoProvider
+    {
+        public Device Device { get; set; }
+        public IIoProvider[] Children => IoChildren(Device.Node);
+        public IMetaObject GetMetaObject() => Device.Node;
+    }
+
     public class Device : HostObject, IDeviceObject5, IGenericInterfaceExtensionProvider, IIoProvider
     {
         public Device(DeviceIdentification identification)
         {
             Identification = identification;
+            Describe();
         }
 
         public DeviceIdentification Identification { get; set; }
@@ -68,6 +80,19 @@ namespace PELTELOR.ElreVia.StandIn
         public override IEnumerable<string> Details() => ConnectorList.Select(c => c.ToString());
 
         public bool IsFunctionAvailable(string stFunction) => stFunction == "AddConnector";
+
+        /// <summary>
+        /// Adds the connectors of the identification's description: Settings/Host.ini, section
+        /// [Device TYPE "ID"], key ParentConnectors, "MODULETYPE INTERFACE" items separated by commas.
+        /// </summary>
+        internal void Describe()
+        {
+            foreach (string stItem in Host.Current.ConfigItems($"Device {Identification.Type} \"{Identification.Id}\"", "ParentConnectors"))
+            {
+                string[] parts = stItem.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                ConnectorList.Add(new DescribedConnector { Device = this, ConnectorId = ConnectorList.Count, ModuleType = int.Parse(parts[0]), Interface = parts[1], ConnectorRole = ConnectorRole.Parent });
+            }
+        }
 
         /// <summary>
         /// AddConnector takes a Connector element; an explicit one also becomes a child object,
@@ -109,7 +134,7 @@ namespace PELTELOR.ElreVia.StandIn
 
         /// <summary>
         /// Gives the device a new identification. Its connectors belong to the old one, so they are
-        /// dropped, explicit ones with everything below them.
+        /// dropped, explicit ones with everything below them, and those of the new one are added.
         /// </summary>
         public void Update(Node node, DeviceIdentification identification)
         {
@@ -120,6 +145,7 @@ namespace PELTELOR.ElreVia.StandIn
                 if (con.Node != null && node.Project.Nodes.ContainsKey(con.Node.ObjectGuid))
                     CM.Singleton.Get<ObjectManager>().Detach(con.Node);
             dev.ConnectorList.Clear();
+            dev.Describe();
             DeviceUpdated?.Invoke(this, new DeviceEventArgs(node.ProjectHandle, node.ObjectGuid));
         }
     }
