@@ -232,10 +232,7 @@ namespace PELTELOR.ElreVia.StandIn
         /// <summary>The object at the names from the root down, separated by '/'.</summary>
         Node FindPath(Project proj, string stPath)
         {
-            Node node = null;
-            foreach (string stName in stPath.Split('/'))
-                node = (node?.Children ?? proj.Roots).FirstOrDefault(n => n.Name == stName) ?? throw new ArgumentException("no object " + stPath);
-            return node;
+            return Objects.Find(proj.Handle, Objects.GetAllObjects(proj.Handle, stPath.Split('/')).FirstOrDefault()) ?? throw new ArgumentException("no object " + stPath);
         }
 
         void PrintTree(Node node, string stIndent)

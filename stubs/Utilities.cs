@@ -41,9 +41,7 @@ namespace PELTELOR.ElreVia.Utilities
         /// <summary>A sorted copy; elements that compare equal keep their order.</summary>
         public static IList<T> Sorted<T>(Comparison<T> cmp, IEnumerable<T> seq)
         {
-            var indexed = seq.Select((x, i) => new KeyValuePair<int, T>(i, x)).ToList();
-            indexed.Sort((a, b) => { int c = cmp(a.Value, b.Value); return c != 0 ? c : a.Key.CompareTo(b.Key); });
-            return indexed.Select(p => p.Value).ToList();
+            return seq.OrderBy(x => x, Comparer<T>.Create(cmp)).ToList();
         }
 
         /// <summary>Drops repeated elements, keeping the first of each in order.</summary>

@@ -62,10 +62,8 @@ namespace PELTELOR.ElreVia.SoftMotion.Tests
         /// <summary>The object at the names from the root down, separated by '/'.</summary>
         public Node Find(string stPath)
         {
-            Node node = null;
-            foreach (string stName in stPath.Split('/'))
-                node = (node?.Children ?? Host.Objects.PrimaryProject.Roots).Single(n => n.Name == stName);
-            return node;
+            int nProj = Host.Objects.PrimaryProject.Handle;
+            return Host.Objects.Find(nProj, Host.Objects.GetAllObjects(nProj, stPath.Split('/')).Single());
         }
 
         public string Libraries(string stApplication) => string.Join(" ", ((Application)Find(stApplication).Object).Libraries.Keys);
