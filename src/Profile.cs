@@ -280,14 +280,21 @@ namespace PELTELOR.ElreVia.SoftMotion
                 }
                 else
                 {
-                    m_profileDir = OptionHelper.GetProfileDirectory();
                     // A directory read from the option store is not written back to it.
                     save = false;
+                    m_profileDir = OptionHelper.GetProfileDirectory();
                 }
             }
             catch (Exception ex)
             {
                 Trace.WriteLine($"Error during determination of profile directory: {ex.Message}", "SoftMotion");
+                // An INI file that cannot be read falls back to the option store, as a missing
+                // entry does.
+                if (save)
+                {
+                    save = false;
+                    m_profileDir = OptionHelper.GetProfileDirectory();
+                }
             }
             finally
             {

@@ -37,6 +37,20 @@ namespace PELTELOR.ElreVia.SoftMotion.Tests
         }
 
         [Fact]
+        public void WithoutTheIniFileTheProfileDirectoryComesFromTheOptionStoreAndStaysThere()
+        {
+            var h = new TestHost();
+            string stStored = Path.Combine(h.Root, "Stored");
+            OptionHelper.SetProfileDirectory(stStored);
+            File.Delete(Path.Combine(h.Root, "Settings", "RepositoryLocations.ini"));
+
+            new SoftMotionProfileMgr();
+
+            Assert.Equal(stStored, OptionHelper.GetProfileDirectory());
+            Assert.True(Directory.Exists(stStored));
+        }
+
+        [Fact]
         public void MatchingProfileIsTheNewestNotAboveTheVersion()
         {
             var h = new TestHost();
