@@ -275,8 +275,9 @@ namespace PELTELOR.ElreVia.SoftMotion
                 //Axis pool device
                 OH.RemoveWithoutParentChecks((IObject)axisPoolDevice);
 
-                //Implicit Axis pool connector
-                string stConnector = CreateImplicitAxisPoolConnector(GetFreeConnectorId(devPLC));
+                //Implicit Axis pool connector: the existing one, or a free id when there is none
+                IConnector conImplicit = devPLC.FindGeneralAxisPoolImplicitConnector();
+                string stConnector = CreateImplicitAxisPoolConnector(conImplicit != null ? conImplicit.ConnectorId : GetFreeConnectorId(devPLC));
                 // Wrapping in the inverse turns the add action's Redo into its Undo and back.
                 UndoActionInverse actionAddConnector = new UndoActionInverse(new UndoActionAddConnector(devPLC, stConnector));
                 um.AddAction(actionAddConnector);
@@ -414,7 +415,7 @@ namespace PELTELOR.ElreVia.SoftMotion
             // FindExplicitAxisPoolObject.
             return
 @"<Connector connectorId=""" + iConnectorId + @""" explicit=""true"" interface=""" + GeneralAxisPool_Interface + @""" moduleType=""" + GeneralAxisPool_ModuleType + @""" role=""parent"">
-    <InterfaceName name=""local: DrivePool"">" + GeneralAxisPool_Name + @"</InterfaceName>
+    <InterfaceName name=""local:DrivePool"">" + GeneralAxisPool_Name + @"</InterfaceName>
     <Icon name=""local:DrivePoolIcon"">DrivePool.ico</Icon>
     <Var />
  </Connector>

@@ -26,9 +26,11 @@ namespace PELTELOR.ElreVia.SoftMotion
             {
                 if (fs==null)
                     return null;
-                System.Security.Cryptography.MD5CryptoServiceProvider md5 = new System.Security.Cryptography.MD5CryptoServiceProvider();
-                fs.Seek(0, System.IO.SeekOrigin.Begin);
-                return md5.ComputeHash(fs);
+                using (System.Security.Cryptography.MD5CryptoServiceProvider md5 = new System.Security.Cryptography.MD5CryptoServiceProvider())
+                {
+                    fs.Seek(0, System.IO.SeekOrigin.Begin);
+                    return md5.ComputeHash(fs);
+                }
             }
         }
 

@@ -99,6 +99,7 @@ namespace PELTELOR.ElreVia.SoftMotion
             // entry before the dialog accepts.
             if (!item.Available)
             {
+                failedControl = m_cbVersions;
                 stMessage = string.Format(Strings.Settings_VersionNotAvailable_1, item.Version);
                 return false;
             }
