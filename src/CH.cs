@@ -203,7 +203,7 @@ namespace PELTELOR.ElreVia.SoftMotion
             // command reports failure.
             if (devPLC != null && giep != null && giep.IsFunctionAvailable("AddConnector"))
             {
-                IUndoManager um = APEnvironment.ObjectMgr.GetUndoManager(((IObject)devPLC).MetaObject.ProjectHandle);
+                IUndoManager um = APEnvironment.ObjectMgr.GetUndoManager(devPLC.MetaObject.ProjectHandle);
                 // All three steps are grouped so a single undo reverts connector, axis pool device
                 // and libraries together; disposing ends the group even if a step throws.
                 using (CompoundUndoAction act = new CompoundUndoAction(um, "Enabling SoftMotion"))
@@ -221,7 +221,7 @@ namespace PELTELOR.ElreVia.SoftMotion
                     // The axis pool device is created with the controller as parent, then added as
                     // its child; the -1 index is passed through as is.
                     IDeviceObject nc = CreateAxisPoolDevice(mosCnc);
-                    APEnvironment.ObjectMgr.AddObject(mosCnc.ProjectHandle, mosCnc.ObjectGuid, Guid.NewGuid(), (IObject)nc, GeneralAxisPool_Name, -1);
+                    APEnvironment.ObjectMgr.AddObject(mosCnc.ProjectHandle, mosCnc.ObjectGuid, Guid.NewGuid(), nc, GeneralAxisPool_Name, -1);
 
                     //Enable Toolbox and global declaration of library
                     UndoActionAddMotionLibs actionLibs = new UndoActionAddMotionLibs(devPLC);
@@ -268,12 +268,12 @@ namespace PELTELOR.ElreVia.SoftMotion
             // Without an axis pool device nothing is changed and false is returned.
             if (axisPoolDevice == null) return false;
 
-            IUndoManager um = APEnvironment.ObjectMgr.GetUndoManager(((IObject)devPLC).MetaObject.ProjectHandle);
+            IUndoManager um = APEnvironment.ObjectMgr.GetUndoManager(devPLC.MetaObject.ProjectHandle);
             // Groups the removal steps so one undo restores the whole enabled state.
             using (CompoundUndoAction act = new CompoundUndoAction(um, "Disabling SoftMotion"))
             {
                 //Axis pool device
-                OH.RemoveWithoutParentChecks((IObject)axisPoolDevice);
+                OH.RemoveWithoutParentChecks(axisPoolDevice);
 
                 //Implicit Axis pool connector: the existing one, or a free id when there is none
                 IConnector conImplicit = devPLC.FindGeneralAxisPoolImplicitConnector();

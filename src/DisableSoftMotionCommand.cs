@@ -67,7 +67,7 @@ namespace PELTELOR.ElreVia.SoftMotion
             IDeviceObject devPLC = CH.GetRootOfSelectedObject();
             // An empty argument list makes ExecuteBatch report invalid arguments.
             if (devPLC == null) return new string[0];
-            return new string[1] { ((IObject)devPLC).MetaObject.Name };
+            return new string[1] { devPLC.MetaObject.Name };
         }
 
         public void ExecuteBatch(string[] arguments)
@@ -80,7 +80,7 @@ namespace PELTELOR.ElreVia.SoftMotion
                 APEnvironment.MessageService.Error(Strings.Err_DisableSM_InvalidArgs, "Err_DisableSM_InvalidArgs");
                 return;
             }
-            string stDevice = (string)arguments[0];
+            string stDevice = arguments[0];
             IDeviceObject devPLC = CH.FindRootDeviceByName(proj.Handle, stDevice);
             // An unknown name and a controller with no axis pool device both end in the same
             // failure message.

@@ -69,7 +69,7 @@ namespace PELTELOR.ElreVia.SoftMotion
             IDeviceObject devPLC = CH.GetRootOfSelectedObject();
             // An empty argument list makes ExecuteBatch report invalid arguments.
             if (devPLC == null) return new string[0];
-            return new string[1] { ((IObject)devPLC).MetaObject.Name };
+            return new string[1] { devPLC.MetaObject.Name };
         }
 
         public void ExecuteBatch(string[] arguments)
@@ -82,7 +82,7 @@ namespace PELTELOR.ElreVia.SoftMotion
                 APEnvironment.MessageService.Error(Strings.Err_EnableSM_InvalidArgs, "Err_EnableSM_InvalidArgs");
                 return;
             }
-            string stDevice = (string)arguments[0];
+            string stDevice = arguments[0];
             IDeviceObject devPLC = CH.FindRootDeviceByName(proj.Handle, stDevice);
             // An unknown name and a device without AddConnector support both end in the same
             // failure message.
@@ -100,7 +100,7 @@ namespace PELTELOR.ElreVia.SoftMotion
             if (bContextMenu) devPLC = CH.GetSelectedDevice(); else devPLC = CH.GetRootOfSelectedObject();
             // Shows only for a top-level device whose status is Possible; the cast to
             // IDeviceObject5 assumes every such device supports it.
-            return devPLC != null && ((IObject)devPLC).MetaObject.ParentObjectGuid == Guid.Empty && SoftMotionPLCSettings.GetStatus((IDeviceObject5)devPLC) == ESoftMotionPLCStatus.Possible;
+            return devPLC != null && devPLC.MetaObject.ParentObjectGuid == Guid.Empty && SoftMotionPLCSettings.GetStatus((IDeviceObject5)devPLC) == ESoftMotionPLCStatus.Possible;
         }
 
         public void RemovedFromUI()

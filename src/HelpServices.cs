@@ -196,7 +196,7 @@ namespace PELTELOR.ElreVia.SoftMotion
                 if (SoftMotionVersion.GetVersion() != null)
                 {
                     Version version = SoftMotionVersion.GetVersion();
-                    IList<Pair<string, SMProfileEntry>> merged = DetermineLibsToInsert(((SoftMotionProfileMgr)(object)(APEnvironment.SoftMotionProfileMgr)).FindMatchingProfile(version));
+                    IList<Pair<string, SMProfileEntry>> merged = DetermineLibsToInsert(((SoftMotionProfileMgr)APEnvironment.SoftMotionProfileMgr).FindMatchingProfile(version));
                     // With a null profile this list is always empty.
                     IList<Pair<string, SMProfileEntry>> withoutLibsList = DetermineLibsToInsert(null);
                     var addList = HasMotionLibs(SMStatusAfter) ? merged : withoutLibsList;
@@ -251,8 +251,8 @@ namespace PELTELOR.ElreVia.SoftMotion
             Core.IProject proj = APEnvironment.Engine.Projects.PrimaryProject;
             if (proj == null)
                 return;
-            SoftMotionProfile profileOld = ((SoftMotionProfileMgr)(object)(APEnvironment.SoftMotionProfileMgr)).FindMatchingProfile(e.Old);
-            SoftMotionProfile profileNew = ((SoftMotionProfileMgr)(object)(APEnvironment.SoftMotionProfileMgr)).FindMatchingProfile(e.New); 
+            SoftMotionProfile profileOld = ((SoftMotionProfileMgr)APEnvironment.SoftMotionProfileMgr).FindMatchingProfile(e.Old);
+            SoftMotionProfile profileNew = ((SoftMotionProfileMgr)APEnvironment.SoftMotionProfileMgr).FindMatchingProfile(e.New); 
             // A null version is allowed; a non-null version with no matching profile stops the
             // whole change.
             if ((e.Old != null && profileOld==null) || (e.New != null && profileNew==null))
@@ -292,10 +292,10 @@ namespace PELTELOR.ElreVia.SoftMotion
             //Lib is inserted to project. Check if it is inserted to app
             if (OH.HasType<LibManObject.ILibManObject>(parentStub) && IsMotionApp(parentStub.ProjectHandle, parentStub.ParentObjectGuid))
             {
-                SoftMotionProfile profile = ((SoftMotionProfileMgr)(object)(APEnvironment.SoftMotionProfileMgr)).FindMatchingProfile(version);
+                SoftMotionProfile profile = ((SoftMotionProfileMgr)APEnvironment.SoftMotionProfileMgr).FindMatchingProfile(version);
                 // The remove list comes from a null profile and is therefore empty, so this only
                 // adds.
-                AddRemoveMotionLibs(parentStub.ProjectHandle, parentStub.ParentObjectGuid, DetermineLibsToInsert((SoftMotionProfile)null), DetermineLibsToInsert(profile));
+                AddRemoveMotionLibs(parentStub.ProjectHandle, parentStub.ParentObjectGuid, DetermineLibsToInsert(null), DetermineLibsToInsert(profile));
             }
             //GeneralAxisPool or MCAxis is inserted. Enable SoftMotion for the root device if possible
             else if (OH.HasType<ISoftMotionObject>(parentStub) || (OH.HasType<DeviceObject.IDeviceObject>(parentStub) && IsSoftMotionDevice(parentStub)))
@@ -337,13 +337,13 @@ namespace PELTELOR.ElreVia.SoftMotion
             foreach (Pair<string, SMProfileEntry> libToRemove in libsToRemove)
             {
                 string libId = libToRemove.first;
-                ((LibManObject.ILibraryLoader6)loader).UnloadSystemPlaceholderLibrary(libId, nProj, gdApp, loader.DefaultPlaceholderResolverTypeGuid);
+                loader.UnloadSystemPlaceholderLibrary(libId, nProj, gdApp, loader.DefaultPlaceholderResolverTypeGuid);
             }
             foreach (Pair<string, SMProfileEntry> libToAdd in libsToAdd)
             {
                 string libId = libToAdd.first;
                 string resHint = libToAdd.second.Resolution;
-                ((LibManObject.ILibraryLoader6)loader).LoadSystemPlaceholderLibrary(libId, resHint, nProj, gdApp, loader.DefaultPlaceholderResolverTypeGuid);
+                loader.LoadSystemPlaceholderLibrary(libId, resHint, nProj, gdApp, loader.DefaultPlaceholderResolverTypeGuid);
             }
         }
 

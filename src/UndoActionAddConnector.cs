@@ -16,8 +16,8 @@ namespace PELTELOR.ElreVia.SoftMotion
 
         public UndoActionAddConnector(IDeviceObject dev, string stConnector)
         {
-            m_nProj = ((IObject)dev).MetaObject.ProjectHandle;
-            m_gdDevice = ((IObject)dev).MetaObject.ObjectGuid;
+            m_nProj = dev.MetaObject.ProjectHandle;
+            m_gdDevice = dev.MetaObject.ObjectGuid;
             m_stConnector = stConnector;
         }
 

@@ -14,8 +14,8 @@ namespace PELTELOR.ElreVia.SoftMotion
 
         public UndoActionAddMotionLibs(IDeviceObject dev)
         {
-            m_nProj = ((IObject)dev).MetaObject.ProjectHandle;
-            m_gdDevice = ((IObject)dev).MetaObject.ObjectGuid;
+            m_nProj = dev.MetaObject.ProjectHandle;
+            m_gdDevice = dev.MetaObject.ObjectGuid;
         }
 
         #region IUndoableAction Members

@@ -33,7 +33,6 @@ namespace PELTELOR.ElreVia.SoftMotion
 
         private void InitVersions()
         {
-            SoftMotionProfileMgr pm = (SoftMotionProfileMgr)APEnvironment.SoftMotionProfileMgr;
             m_versions = APEnvironment.SoftMotionProfileMgr.AvailableVersions;
             m_vNewest = new Version(0, 0, 0, 0);
             m_vCurrent = SoftMotionVersion.GetVersion();
