@@ -280,27 +280,27 @@ namespace PELTELOR.ElreVia.SoftMotion
         {
             if (!OH.Exists(e.ProjectHandle, e.ObjectGuid))
                 return;
-            Core.Objects.IMetaObjectStub parentStub = OH.GetStub(e.ProjectHandle, e.ObjectGuid);
+            Core.Objects.IMetaObjectStub mosAdded = OH.GetStub(e.ProjectHandle, e.ObjectGuid);
 
             //set version if necessary (only add device)            
-            if (SoftMotionVersion.GetVersion() == null && OH.IsRoot(parentStub) && OH.HasType<DeviceObject.IDeviceObject5>(parentStub) && !IsSoftMotionDisabled(parentStub))
+            if (SoftMotionVersion.GetVersion() == null && OH.IsRoot(mosAdded) && OH.HasType<DeviceObject.IDeviceObject5>(mosAdded) && !IsSoftMotionDisabled(mosAdded))
                 APEnvironment.SoftMotionProfileMgr.SetNewestVersion();
 
             Version version = SoftMotionVersion.GetVersion();
             if (version == null)
                 return;
             //Lib is inserted to project. Check if it is inserted to app
-            if (OH.HasType<LibManObject.ILibManObject>(parentStub) && IsMotionApp(parentStub.ProjectHandle, parentStub.ParentObjectGuid))
+            if (OH.HasType<LibManObject.ILibManObject>(mosAdded) && IsMotionApp(mosAdded.ProjectHandle, mosAdded.ParentObjectGuid))
             {
                 SoftMotionProfile profile = ((SoftMotionProfileMgr)APEnvironment.SoftMotionProfileMgr).FindMatchingProfile(version);
                 // The remove list comes from a null profile and is therefore empty, so this only
                 // adds.
-                AddRemoveMotionLibs(parentStub.ProjectHandle, parentStub.ParentObjectGuid, DetermineLibsToInsert(null), DetermineLibsToInsert(profile));
+                AddRemoveMotionLibs(mosAdded.ProjectHandle, mosAdded.ParentObjectGuid, DetermineLibsToInsert(null), DetermineLibsToInsert(profile));
             }
             //GeneralAxisPool or MCAxis is inserted. Enable SoftMotion for the root device if possible
-            else if (OH.HasType<ISoftMotionObject>(parentStub) || (OH.HasType<DeviceObject.IDeviceObject>(parentStub) && IsSoftMotionDevice(parentStub)))
+            else if (OH.HasType<ISoftMotionObject>(mosAdded) || (OH.HasType<DeviceObject.IDeviceObject>(mosAdded) && IsSoftMotionDevice(mosAdded)))
             {
-                DeviceObject.IDeviceObject5 rootDevObj = (DeviceObject.IDeviceObject5)CH.GetRootDevice(parentStub);
+                DeviceObject.IDeviceObject5 rootDevObj = (DeviceObject.IDeviceObject5)CH.GetRootDevice(mosAdded);
                 if (rootDevObj!=null && SoftMotionPLCSettings.GetStatus(rootDevObj) == ESoftMotionPLCStatus.Possible)
                     CH.EnableSoftMotion(rootDevObj);//The SoftMotion extension objects have been inserted.
             }
